@@ -1,0 +1,7 @@
+namespace SoftwareRepairTool.Telemetry
+{
+    public interface ITelemetrySource
+    {
+        string Source();
+    }
+}

@@ -1,0 +1,10 @@
+namespace SoftwareRepairTool.UIEngine
+{
+    using System.ComponentModel.Composition;
+
+    [Export]
+    public class AppUiStateController
+    {
+        public string Title { get; set; }
+    }
+}

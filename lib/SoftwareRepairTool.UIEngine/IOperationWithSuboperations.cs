@@ -1,0 +1,7 @@
+namespace SoftwareRepairTool.UIEngine
+{
+    public interface IOperationWithSuboperations : IOperation
+    {
+        void AddSubOperation(IOperation operation);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SoftwareRepairTool.UIEngine
+{
+    using System.Collections.Generic;
+
+    public interface IOperationsSequence
+    {
+        IEnumerable<IOperation> OperationsSequence { get; }
+    }
+}

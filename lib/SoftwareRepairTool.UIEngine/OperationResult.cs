@@ -1,0 +1,9 @@
+namespace SoftwareRepairTool.UIEngine
+{
+    public enum OperationResult
+    {
+        Succeeded,
+        Failed,
+        Restarting
+    }
+}
