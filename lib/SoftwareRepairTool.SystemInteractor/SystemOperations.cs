@@ -9,8 +9,7 @@ namespace SoftwareRepairTool.SystemInteractor
     using SoftwareRepairTool.UIEngine;
 
     /// <summary>
-    /// Exports every operation of the repair sequence by its contract name; each import gets a new
-    /// operation.
+    /// Exports every operation of the repair sequence by its contract name.
     /// </summary>
     public class SystemOperations
     {
@@ -33,10 +32,19 @@ namespace SoftwareRepairTool.SystemInteractor
         }
 
         [Export("VerifyInternetConnectionOperation", typeof(IOperation))]
-        [Export("VerifyUpdatesInternetConnectionOperation", typeof(IOperation))]
         public IOperation VerifyInternetConnectionOperation
         {
             get { return Check("Check the internet connection", NetworkInterface.GetIsNetworkAvailable); }
+        }
+
+        /// <summary>
+        /// A member of its own: MEF keeps one value per exporting member, and this one gets another
+        /// progress share.
+        /// </summary>
+        [Export("VerifyUpdatesInternetConnectionOperation", typeof(IOperation))]
+        public IOperation VerifyUpdatesInternetConnectionOperation
+        {
+            get { return VerifyInternetConnectionOperation; }
         }
 
         [Export("ScanFixOperation", typeof(IOperationWithSuboperations))]
