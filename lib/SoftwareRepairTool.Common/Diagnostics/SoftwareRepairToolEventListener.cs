@@ -8,23 +8,33 @@ namespace SoftwareRepairTool.Diagnostics
     /// Writes every event of MainEventSource to SoftwareRepairTool.log in the temp folder while it
     /// lives.
     /// </summary>
-    public sealed class SoftwareRepairToolEventListener : IDisposable
+    public sealed class SoftwareRepairToolEventListener : TraceListener
     {
-        private readonly TextWriterTraceListener listener;
+        private static readonly string LogPath = Path.Combine(Path.GetTempPath(), "SoftwareRepairTool.log");
 
         public SoftwareRepairToolEventListener()
         {
-            // Shared for writing so that a second launch logs into the same file.
-            var stream = new FileStream(Path.Combine(Path.GetTempPath(), "SoftwareRepairTool.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-            listener = new TextWriterTraceListener(stream);
-            Trace.AutoFlush = true;
-            Trace.Listeners.Add(listener);
+            Trace.Listeners.Add(this);
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Appended line by line, so that a second launch's lines do not overwrite the running
+        /// instance's.
+        /// </summary>
+        public override void Write(string message)
         {
-            Trace.Listeners.Remove(listener);
-            listener.Dispose();
+            File.AppendAllText(LogPath, message);
+        }
+
+        public override void WriteLine(string message)
+        {
+            Write(message + Environment.NewLine);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Trace.Listeners.Remove(this);
+            base.Dispose(disposing);
         }
     }
 }
