@@ -19,9 +19,13 @@ namespace SoftwareRepairTool.Tests
         private readonly string toolsLog = Path.GetTempFileName();
         private readonly IOperation[] operations;
 
-        public SequenceTests()
+        static SequenceTests()
         {
             Environment.SetEnvironmentVariable("PATH", ProgramTests.StubsBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        public SequenceTests()
+        {
             Environment.SetEnvironmentVariable("SRT_TOOLS_LOG", toolsLog);
             var container = (CompositionContainer)InvokeStartup("InitializeCompositionContainer");
             operations = container.GetExportedValue<IOperationsSequence>().OperationsSequence.ToArray();
