@@ -142,6 +142,7 @@ namespace SoftwareRepairTool.Public
                 Debug.WriteLine("********* START COMPOSITION ERRORS *********");
                 Debug.WriteLine(error);
                 Debug.WriteLine("********* END COMPOSITION ERRORS ***********");
+                MainEventSource.Log.UnexpectedErrorOccurred("Composition error in RunInternal", error);
             }
             catch (Exception exception)
             {
