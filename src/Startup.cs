@@ -57,11 +57,9 @@ namespace SoftwareRepairTool.Public
                     CultureInfo.DefaultThreadCurrentCulture = culture;
                     CultureInfo.DefaultThreadCurrentUICulture = culture;
 
-                    var singleInstanceApplication = SingleInstanceApplication.Current;
-                    var appId = ApplicationGuid;
                     // The first instance runs the app; a later launch only forwards its arguments
                     // to the running one and exits.
-                    singleInstanceApplication.Run(appId, () => RunInternal(args), () => OnSingleInstanceApplicationAlreadyRunning(args), CancellationToken.None);
+                    SingleInstanceApplication.Current.Run(ApplicationGuid, () => RunInternal(args), () => OnSingleInstanceApplicationAlreadyRunning(args), CancellationToken.None);
                 }
                 finally
                 {
@@ -75,10 +73,9 @@ namespace SoftwareRepairTool.Public
         {
             var currentType = typeof(Startup);
             var name = new AssemblyName(args.Name);
-            var currentDomain = AppDomain.CurrentDomain;
             // An assembly already in the domain is returned first so the same assembly is never
             // loaded twice from its embedded bytes.
-            var assembly = currentDomain.GetAssemblies().FirstOrDefault(x => x.GetName().Name == name.Name);
+            var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => x.GetName().Name == name.Name);
             if (assembly != null)
             {
                 return assembly;
@@ -195,9 +192,7 @@ namespace SoftwareRepairTool.Public
 
             // Silent rejection is disabled so a part with missing imports raises an error instead
             // of just vanishing from the container.
-            const CompositionOptions CompositionOptions = CompositionOptions.DisableSilentRejection | CompositionOptions.ExportCompositionService;
-            var compositionContainer = new CompositionContainer(aggregateCatalog, CompositionOptions);
-            return compositionContainer;
+            return new CompositionContainer(aggregateCatalog, CompositionOptions.DisableSilentRejection | CompositionOptions.ExportCompositionService);
         }
 
         private static void WriteDeviceInfoToLog(ISystemDataReader systemDataReader)
@@ -242,10 +237,9 @@ namespace SoftwareRepairTool.Public
                 throw new ArgumentNullException("currentAssembly");
             }
 
-            var assemblyNames = currentAssembly.GetManifestResourceNames()
+            return currentAssembly.GetManifestResourceNames()
                 .Select(ReadAssemblyNameFromEmbededResource)
                 .Where(name => name != null);
-            return assemblyNames;
         }
 
         private static AssemblyName ReadAssemblyNameFromEmbededResource(string resourceName)
