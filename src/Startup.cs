@@ -184,7 +184,7 @@ namespace SoftwareRepairTool.Public
             aggregateCatalog.Catalogs.Add(new NamespaceCatalog(new AssemblyCatalog(publicAssembly), NamespaceCatalogPredicate));
             // Plug-in names come from embedded resource names; each is then loaded by name, which
             // goes through the resolve handler above.
-            var assemblyNames = ReadSoftwareRepairToolAssemblyNamesFromResource(typeof(Startup).Assembly);
+            var assemblyNames = ReadSoftwareRepairToolAssemblyNamesFromResource(publicAssembly);
             foreach (var assemblyName in assemblyNames)
             {
                 aggregateCatalog.Catalogs.Add(new NamespaceCatalog(new AssemblyCatalog(Assembly.Load(assemblyName)), NamespaceCatalogPredicate));
